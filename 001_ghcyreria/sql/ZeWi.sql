@@ -1,5 +1,5 @@
 -- Lokale ZeWi-Datenbank: die Tabellen, in die ClassCyreriaLib importiert (Spalten aus
--- Class_Sql_TmpAdr, Class_Sql_TKnd und Class_Sql_TAft); TmpAdr.ID ist eine Identität.
+-- Class_Sql_TmpAdr, Class_Sql_TKnd und Class_Sql_TAft), TmpAdr.ID ist eine Identität.
 CREATE TABLE TmpAdr (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     AdrNrGes VARCHAR(50),
