@@ -10,7 +10,7 @@ namespace Tests
     /// </summary>
     public class CyreriaTests
     {
-        public static TheoryData<bool> Provider => new TheoryData<bool> { false };
+        public static TheoryData<bool> Provider => new TheoryData<bool> { false, true };
 
         [Theory]
         [MemberData(nameof(Provider))]

@@ -9,12 +9,12 @@ try
 {
     switch (args.Length > 0 ? args[0] : string.Empty)
     {
-        case "test" when args.Length == 3 && args[1] == "sql":
-            return doLogAusgeben(new ClassCyreriaLib(false), lib => lib.doConnectionTest(args[2]));
-        case "import" when args.Length == 4 && args[1] == "sql":
+        case "test" when args.Length == 3 && args[1] is "sql" or "odbc":
+            return doLogAusgeben(new ClassCyreriaLib(args[1] == "odbc"), lib => lib.doConnectionTest(args[2]));
+        case "import" when args.Length == 4 && args[1] is "sql" or "odbc":
             using (OleDbConnection fconZeWi = ZeWiDatei.doOeffnen(args[3]))
             {
-                return doLogAusgeben(new ClassCyreriaLib(false), lib => lib.doImportKdUndAuft(fconZeWi, args[2]));
+                return doLogAusgeben(new ClassCyreriaLib(args[1] == "odbc"), lib => lib.doImportKdUndAuft(fconZeWi, args[2]));
             }
         case "save" when args.Length == 3:
             new ClassLizMan(args[1]).doSaveOnServer(args[2], out string strMsg);
@@ -24,7 +24,7 @@ try
             new ClassLizMan(args[2]).doGetFileFromServer(args[1], args[2]);
             return 0;
         default:
-            Console.Error.WriteLine("Aufruf: ZeWi test sql \"<Verbindung>\" | import sql \"<Verbindung>\" <ZeWi-Datei>"
+            Console.Error.WriteLine("Aufruf: ZeWi test sql|odbc \"<Verbindung>\" | import sql|odbc \"<Verbindung>\" <ZeWi-Datei>"
                 + " | save <Lizenzordner> <Datenbankdatei> | get <Dateiname> <Zielordner>");
             return 2;
     }
