@@ -56,14 +56,14 @@ namespace Tests
                 },
                 quelle.doZeWi("SELECT AftNr, AftDt, AdrNrGes, AftBz, AftSm, AftAbg, AftBmk FROM TAft JOIN TmpAdr ON ID = AftKndNr ORDER BY AftNr"));
 
-            quelle.doQuelle("UPDATE adrAdressen SET Name = @p0 WHERE AdrNrGes = 'K1'", "Meier");
+            quelle.doQuelle("UPDATE adrAdressen SET Name = @p0 WHERE AdrNrGes = 'K1'", "O'Neill");
             quelle.doQuelle("UPDATE Regie SET ProjBezeichnung = @p0 WHERE ProjNr = 'R1003'", "Heizung tauschen");
 
             arrLog = doImport(quelle, bOdbc);
 
             Assert.Contains("Anzahl Kunden neu: 0, Anzahl geändert: 2", arrLog);
             Assert.Contains("Anzahl Aufträge neu: 0, Anzahl geändert: 2", arrLog);
-            Assert.Equal(new[] { "1|Meier", "2|Schmidt" }, quelle.doZeWi("SELECT KndNr, KndNNm FROM TKnd ORDER BY KndNr"));
+            Assert.Equal(new[] { "1|O'Neill", "2|Schmidt" }, quelle.doZeWi("SELECT KndNr, KndNNm FROM TKnd ORDER BY KndNr"));
             Assert.Equal(new[] { "1003|Heizung tauschen", "1004|ohne Rechnung" }, quelle.doZeWi("SELECT AftNr, AftBz FROM TAft ORDER BY AftNr"));
         }
 

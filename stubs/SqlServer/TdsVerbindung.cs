@@ -70,6 +70,7 @@ namespace SqlServer
         private static readonly Regex kDATEPART_YEAR = new Regex(@"DATEPART\s*\(\s*YEAR\s*,([^()]*)\)", RegexOptions.IgnoreCase);
 
         private readonly TcpClient client;
+        private readonly string strDatendatei;
         private readonly NetworkStream stream;
         private readonly SqliteConnection conSqlite;
         private int iPaketGroesse = 4096;
@@ -80,13 +81,9 @@ namespace SqlServer
         public TdsVerbindung(TcpClient client, string strDatendatei)
         {
             this.client = client;
+            this.strDatendatei = strDatendatei;
             stream = client.GetStream();
             conSqlite = new SqliteConnection("Data Source=:memory:");
-            conSqlite.Open();
-            using SqliteCommand cmd = conSqlite.CreateCommand();
-            cmd.CommandText = "ATTACH DATABASE $datei AS dbo";
-            cmd.Parameters.AddWithValue("$datei", strDatendatei);
-            cmd.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -96,6 +93,14 @@ namespace SqlServer
         {
             try
             {
+                conSqlite.Open();
+                using (SqliteCommand cmd = conSqlite.CreateCommand())
+                {
+                    cmd.CommandText = "ATTACH DATABASE $datei AS dbo";
+                    cmd.Parameters.AddWithValue("$datei", strDatendatei);
+                    cmd.ExecuteNonQuery();
+                }
+
                 while (doLesen(out byte bTyp, out byte[] arrDaten))
                 {
                     MemoryStream ms = new MemoryStream();
@@ -112,9 +117,13 @@ namespace SqlServer
                     doSenden(ms.ToArray());
                 }
             }
-            catch (IOException)
+            catch (Exception ex)
             {
-                // Client hat die Verbindung abgebrochen
+                // Client hat die Verbindung abgebrochen, oder ein Paket war nicht zu lesen: Verbindung beenden
+                if (ex is not IOException)
+                {
+                    Console.Error.WriteLine("SQL-Server-Stand-in: " + ex.Message);
+                }
             }
             finally
             {
