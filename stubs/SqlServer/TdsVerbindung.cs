@@ -109,7 +109,7 @@ namespace SqlServer
                     {
                         case kPRELOGIN: doPrelogin(w); break;
                         case kLOGIN7: doLogin(w, arrDaten); break;
-                        case kSQL_BATCH: doBatch(w, Encoding.Unicode.GetString(arrDaten, doHeaderLaenge(arrDaten), arrDaten.Length - doHeaderLaenge(arrDaten))); break;
+                        case kSQL_BATCH: doBatch(w, arrDaten); break;
                         case kTRANSAKTION: doTransaktion(w, arrDaten); break;
                         case kATTENTION: doDone(w, kDONE_ATTN, 0); break;
                         default: doFehler(w, "Pakettyp " + bTyp + " wird nicht unterstützt"); break;
@@ -295,8 +295,10 @@ namespace SqlServer
         /// Führt den Batch in SQLite aus: je Ergebnismenge COLMETADATA, ROW und DONE mit der Zeilenzahl,
         /// ohne Ergebnismenge ein DONE mit den geänderten Zeilen, bei einem Fehler ERROR und DONE mit Fehlerbit.
         /// </summary>
-        private void doBatch(BinaryWriter w, string strSql)
+        private void doBatch(BinaryWriter w, byte[] arrDaten)
         {
+            int iKopf = doHeaderLaenge(arrDaten);
+            string strSql = Encoding.Unicode.GetString(arrDaten, iKopf, arrDaten.Length - iKopf);
             try
             {
                 List<(string[] arrNamen, string[] arrTypen, List<object[]> lstZeilen)> lstErgebnisse = new();
