@@ -23,6 +23,7 @@ namespace Tests
             Assert.True(lib.doConnectionTest(quelle.doConnString(bOdbc)));
             Assert.Contains(strName + "Open", lib.doGetLog());
             Assert.Contains(strName + "Closed", lib.doGetLog());
+            Assert.DoesNotContain(lib.doGetLog(), s => s.Contains("geheim"));
 
             Assert.False(lib.doConnectionTest(SqlServerQuelle.doConnString(bOdbc, SqlServerQuelle.doFreierPort())));
             Assert.Contains("Fehler beim Verbindungsaufbau", lib.doGetLog());
@@ -84,6 +85,13 @@ namespace Tests
             Assert.Contains(lib.doGetLog(), s => s.StartsWith("doImportKdUndAuft() / ") && s.Contains("no such table: dbo.Regie"));
             Assert.Empty(quelle.doZeWi("SELECT * FROM TmpAdr"));
             Assert.Empty(quelle.doZeWi("SELECT * FROM TKnd"));
+
+            // derselbe Aufruf noch einmal, die Quelle ist nicht erreichbar: false, nicht die Transaktionen des ersten Laufs
+            using (OleDbConnection fconZeWi = ZeWiDatei.doOeffnen(quelle.strZeWiDatei))
+            {
+                Assert.False(lib.doImportKdUndAuft(fconZeWi, SqlServerQuelle.doConnString(bOdbc, SqlServerQuelle.doFreierPort())));
+            }
+            Assert.Contains(lib.doGetLog(), s => s.StartsWith("doImportKdUndAuft() / doGetConnections / "));
         }
 
         private static string[] doImport(SqlServerQuelle quelle, bool bOdbc)

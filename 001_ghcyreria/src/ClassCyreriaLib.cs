@@ -71,6 +71,9 @@ namespace gh_cyreria
                 listLog.Add(kVERSION);
                 listLog.Add(string.Empty);
                 this.fconZeWi = fconZeWi;
+                // Die Transaktionen eines früheren Laufs sind beendet und werden hier weder
+                // zurückgerollt noch bestätigt.
+                transSQL = null; transOdbc = null; transZeWi = null;
                 if (bSqlServerVerbindung)
                 {
                     mySqlDb_Cyreria = new ClassDB_Cyreria(ref listLog, strConnString);

@@ -71,7 +71,13 @@ namespace gh_cyreria
                 }
             }
             catch (Exception ex) { strLogMsg = MethodBase.GetCurrentMethod().Name + " / " + ex.Message; throw new Exception(strLogMsg); }
-            finally { listLog.Add(strSQLServerConnString); }
+            finally
+            {
+                // Der Connection String kommt ohne Passwort ins Log
+                SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder();
+                try { csb.ConnectionString = strSQLServerConnString; csb.Remove("Password"); } catch (ArgumentException) { }
+                listLog.Add(csb.ConnectionString);
+            }
 
             return fconSqlServer;
         }

@@ -67,7 +67,13 @@ namespace gh_cyreria
                 }
             }
             catch (Exception ex) { strLogMsg = MethodBase.GetCurrentMethod().Name + " / " + ex.Message; throw new Exception(strLogMsg); }
-            finally { listLog.Add(strOdbcConnString); }
+            finally
+            {
+                // Der Connection String kommt ohne Passwort ins Log
+                OdbcConnectionStringBuilder csb = new OdbcConnectionStringBuilder();
+                try { csb.ConnectionString = strOdbcConnString; csb.Remove("PWD"); } catch (ArgumentException) { }
+                listLog.Add(csb.ConnectionString);
+            }
 
             return fconOdbc;
         }
@@ -125,8 +131,8 @@ namespace gh_cyreria
             {
                 DataTable datTable = new DataTable();
                 datTable.MinimumCapacity = iMinimumCapacity;
-                OdbcCommand myCommand = new OdbcCommand(strSelect, fcon);
-                OdbcDataAdapter myAdapter = new OdbcDataAdapter(myCommand);
+                using OdbcCommand myCommand = new OdbcCommand(strSelect, fcon);
+                using OdbcDataAdapter myAdapter = new OdbcDataAdapter(myCommand);
                 // ODBC commands must be enlisted in the connection's pending transaction,
                 // otherwise execution throws.
                 myAdapter.SelectCommand.Transaction = trans;
@@ -146,7 +152,7 @@ namespace gh_cyreria
         {
             decimal tval = new decimal();
 
-            OdbcCommand myCommand = new OdbcCommand(sqlQry, fcon);
+            using OdbcCommand myCommand = new OdbcCommand(sqlQry, fcon);
             myCommand.Transaction = trans;
 
             try
