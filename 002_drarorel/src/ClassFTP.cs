@@ -121,7 +121,7 @@ namespace drarorel
                 fs.Close();
 
                 //Anforderungsstream erstellen.
-                Stream reqStream = ftpReq.GetRequestStream();
+                using Stream reqStream = ftpReq.GetRequestStream();
 
                 var offset = 0;
                 int cnt = data.Length > ClassFTP.bufferSize ? ClassFTP.bufferSize : data.Length;
@@ -177,10 +177,10 @@ namespace drarorel
                 ftp.Method = WebRequestMethods.Ftp.DownloadFile;
 
                 //versuchet die daten per download zu empfangen
-                FtpWebResponse downloadResponse = (FtpWebResponse)ftp.GetResponse();
-                Stream downloadStream = downloadResponse.GetResponseStream();
+                using FtpWebResponse downloadResponse = (FtpWebResponse)ftp.GetResponse();
+                using Stream downloadStream = downloadResponse.GetResponseStream();
 
-                FileStream fs = new FileStream(localFileFullName, FileMode.Create);
+                using FileStream fs = new FileStream(localFileFullName, FileMode.Create);
                 byte[] data = new byte[ClassFTP.bufferSize];
                 int recv = downloadStream.Read(data, 0, ClassFTP.bufferSize);
 
@@ -319,7 +319,8 @@ namespace drarorel
                 string timeStamp__temp = null;
                 try
                 {
-                    timeStamp__temp = reader.ReadToEnd();
+                    //MDTM liefert den Zeitpunkt in der Antwort, nicht im Daten-Stream
+                    timeStamp__temp = response.LastModified.ToString();
                 }
                 catch (System.Exception ex)
                 {
@@ -363,10 +364,8 @@ namespace drarorel
                 string fileSize = null;
                 try
                 {
-                    while (reader.Peek() != -1)
-                    {
-                        fileSize = reader.ReadToEnd();
-                    }
+                    //SIZE liefert die Größe in der Antwort, nicht im Daten-Stream
+                    fileSize = response.ContentLength.ToString();
                 }
                 catch (System.Exception ex)
                 {
