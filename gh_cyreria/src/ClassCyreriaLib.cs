@@ -303,7 +303,7 @@ namespace gh_cyreria
 
                     // The source address number is kept in the remark field of the customer
                     // record.
-                    sCustSatz.strBerkung = satz.strAdrNrGes;
+                    sCustSatz.strBemerkung = satz.strAdrNrGes;
 
                     //Je nach Benennung des TKunden-Primärschlüssels!!!
                     sqlInsert = Class_Sql_TKnd.getSqlInsert(ref sCustSatz);

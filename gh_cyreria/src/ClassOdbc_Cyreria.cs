@@ -13,7 +13,7 @@ namespace gh_cyreria
     class ClassOdbc_Cyreria
     {
         private const string kCONN_STRING_FEHLT = "Odbc Connection String fehlt in der ";
-        private const string kLOG_SQLSERVER_NAME = "Odbc Connection: ";
+        private const string kLOG_ODBC_NAME = "Odbc Connection: ";
 
         private List<string> listLog;
         private string strOdbcConnString;
@@ -63,7 +63,7 @@ namespace gh_cyreria
                 if (fconOdbc.State == ConnectionState.Closed)
                 {
                     fconOdbc.Open();
-                    listLog.Add(kLOG_SQLSERVER_NAME + fconOdbc.State.ToString());
+                    listLog.Add(kLOG_ODBC_NAME + fconOdbc.State.ToString());
                 }
             }
             catch (Exception ex) { strLogMsg = MethodBase.GetCurrentMethod().Name + " / " + ex.Message; throw new Exception(strLogMsg); }
@@ -116,7 +116,7 @@ namespace gh_cyreria
                         fconOdbc.Close();
                         fconOdbc.Dispose();
                     }
-                    listLog.Add(kLOG_SQLSERVER_NAME + fconOdbc.State.ToString());
+                    listLog.Add(kLOG_ODBC_NAME + fconOdbc.State.ToString());
                     // Clearing the field makes the next doGetOdbcConnection call build a fresh
                     // connection.
                     fconOdbc = null;

@@ -28,7 +28,7 @@ namespace gh_cyreria
 			public string strName;
 			public string strVorname;
 			public string strStrasse;
-			public string strBerkung;
+			public string strBemerkung;
 		};
 		
 		
@@ -86,7 +86,7 @@ namespace gh_cyreria
 			sbQry.Append("'").Append(sqlText(satz.strName)).Append("', ");
 			sbQry.Append("'").Append(sqlText(satz.strVorname)).Append("', ");
 			sbQry.Append("'").Append(sqlText(satz.strStrasse)).Append("', ");
-			sbQry.Append("'").Append(sqlText(satz.strBerkung)).Append("')");
+			sbQry.Append("'").Append(sqlText(satz.strBemerkung)).Append("')");
 			return sbQry.ToString();
 		}
 		
