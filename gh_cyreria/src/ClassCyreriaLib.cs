@@ -256,7 +256,7 @@ namespace gh_cyreria
                 if (rc != ClassMyLib.myRC.db_inserted)
                 {
                     listLog.Add(satz.strAdrNrGes + " / " + satz.lID.ToString() + " / " + satz.strName + " / " + satz.strVorname);
-                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / TmpAdr Fehler beim Insert";
+                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / TmpAdr " + kMsgInsertFehler;
                     listLog.Add(strLogMsg);
                     return false;
                 }
@@ -313,7 +313,7 @@ namespace gh_cyreria
                         // satz.lID is still 0 here (the new identity is only in sCustSatz), so
                         // this line logs 0, not the new customer ID.
                         listLog.Add(satz.lID.ToString() + " / " + satz.strName + " / " + satz.strVorname);
-                        strLogMsg = MethodBase.GetCurrentMethod().Name + " / Fehler beim Insert";
+                        strLogMsg = MethodBase.GetCurrentMethod().Name + " / " + kMsgInsertFehler;
                         listLog.Add(strLogMsg);
                         return false;
                     }
@@ -368,7 +368,7 @@ namespace gh_cyreria
                 // that changed no row.
                 if (rc != ClassMyLib.myRC.db_changed)
                 {
-                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / Fehler beim Update";
+                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / " + kMsgUpdateFehler;
                     listLog.Add(strLogMsg);
                     return false;
                 }
@@ -387,7 +387,6 @@ namespace gh_cyreria
         {
             // zu ersetzende DateTime-Felder "leer" werden auf diesen Wert gesetzt
             DateTime kTT_MM_JJJJ = new DateTime(1899, 12, 31, 0, 0, 0);
-            ClassMyLib lib = new ClassMyLib();
             string dbDate1 = string.Empty;
             string dbDate2 = string.Empty;
             int iInserted = 0;
@@ -444,7 +443,7 @@ namespace gh_cyreria
                             s_regie.dtCreatedate = Convert.ToDateTime(row[Class_Sql_Regie.kCREATEDATE]);
                         }
 
-                        dbDate1 = lib.doGetDbDate(s_regie.dtCreatedate);
+                        dbDate1 = myLib.doGetDbDate(s_regie.dtCreatedate);
 
                         if (row[Class_Sql_Regie.kRECHNUNGGEDRUCKT] == DBNull.Value)
                         {
@@ -455,21 +454,21 @@ namespace gh_cyreria
                             s_regie.dtRechnungGedruckt = Convert.ToDateTime(row[Class_Sql_Regie.kRECHNUNGGEDRUCKT]);
                         }
 
-                        dbDate2 = lib.doGetDbDate(s_regie.dtRechnungGedruckt);
+                        dbDate2 = myLib.doGetDbDate(s_regie.dtRechnungGedruckt);
 
                         s_regie.strAuftraggeber = row[Class_Sql_Regie.kAUFTRAGGEBER].ToString().Trim();
                         s_regie.strProjAdr = row[Class_Sql_Regie.kPROJADR].ToString().Trim();
                     }
-                    catch (Exception ex) { if (s_regie.strProjNr.Equals(kMUSTER)) { continue; } strLogMsg = "Datenfehler in der Tabelle Regie: " + s_regie.strProjAdr + " / " + s_regie.strProjNr.ToString() + " / " + ex.Message; listLog.Add(strLogMsg); continue; }
+                    catch (Exception ex) { if (s_regie.strProjNr.Equals(kMUSTER)) { continue; } strLogMsg = "Datenfehler in der Tabelle Regie: " + s_regie.strProjAdr + " / " + s_regie.strProjNr + " / " + ex.Message; listLog.Add(strLogMsg); continue; }
 
                     //Kundennummer suchen, da der Auftrag den Kunden benötigt 
                     string strQry = Class_Sql_TmpAdr.getSqlQryKdNr(s_regie.strProjAdr);
-                    long lAuftKndNr = lib.doGetScalarLong(fconZeWi, transZeWi, strQry);
+                    long lAuftKndNr = myLib.doGetScalarLong(fconZeWi, transZeWi, strQry);
                     // The company header address is skipped silently; any other missing customer
                     // is logged. Either way the order is not imported.
                     if (lAuftKndNr < 1)
                     {
-                        if(! s_regie.strProjAdr.Equals("_FIRMENKOPF1"))
+                        if(! s_regie.strProjAdr.Equals(Class_Sql_Adressen.kFIRMENKOPF))
                         {
                             strLogMsg = MethodBase.GetCurrentMethod().Name + " / Kd-Nr nicht ermittelt: " + s_regie.strProjAdr;
                             listLog.Add(strLogMsg);
@@ -524,8 +523,8 @@ namespace gh_cyreria
                     strQry = Class_Sql_TAft.getSqlQryCount(s_auftrag.lAftNr);
                     // A count of 0 means the order number is new and is inserted; any other count
                     // means it already exists and is updated.
-                    long tl = lib.doGetScalarLong(fconZeWi, transZeWi, strQry);
-                    if (tl == 0)
+                    long lAnzahl = myLib.doGetScalarLong(fconZeWi, transZeWi, strQry);
+                    if (lAnzahl == 0)
                     {
                         if (doInsertAuftrag(ref s_auftrag)) { iInserted++; }
                     }
@@ -564,7 +563,7 @@ namespace gh_cyreria
                 if (rc != ClassMyLib.myRC.db_inserted)
                 {
                     listLog.Add(auftSatz.lAftNr.ToString() + " / " + auftSatz.strAftBz);
-                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / Fehler beim Insert";
+                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / " + kMsgInsertFehler;
                     listLog.Add(strLogMsg);
                     listLog.Add(MethodBase.GetCurrentMethod().Name + " / " + exp.Message);
                     return false;
@@ -594,7 +593,7 @@ namespace gh_cyreria
                 if (rc != ClassMyLib.myRC.db_changed)
                 {
                     listLog.Add(auftSatz.lAftNr.ToString() + " / " + auftSatz.strAftBz);
-                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / Fehler beim Update";
+                    strLogMsg = MethodBase.GetCurrentMethod().Name + " / " + kMsgUpdateFehler;
                     listLog.Add(strLogMsg);
                     listLog.Add(MethodBase.GetCurrentMethod().Name + " / " + exp.Message);
                     return false;

@@ -69,7 +69,6 @@ namespace gh_cyreria
 			satz.strAftBz = satz.strAftBz.Replace("'", " ");
 			satz.strAftBmk = satz.strAftBmk.Replace("'", " ");
 
-			gh_lib.ClassMyLib myLib = new gh_lib.ClassMyLib();
 			System.Text.StringBuilder sbQry = new System.Text.StringBuilder("INSERT INTO ");
 			// Tabelle
 			sbQry.Append(kTAB_AUFTRAG);
