@@ -605,7 +605,7 @@ namespace gh_cyreria
         }
 
         /// <summary>
-        /// Alle Connections schlieſen
+        /// Alle Connections schließen
         /// </summary>
         private void doCloseConnections()
         {

@@ -107,7 +107,7 @@ namespace gh_cyreria
         }
 
         /// <summary>
-        /// SQL-Connection schlieſen
+        /// SQL-Connection schließen
         /// </summary>
         public void doCloseConnSqlServer()
         {

@@ -101,7 +101,7 @@ namespace gh_cyreria
         }
 
         /// <summary>
-        /// Odbc-Connection schlieſen
+        /// Odbc-Connection schließen
         /// </summary>
         public void doCloseConnOdbc()
         {
