@@ -316,11 +316,11 @@ namespace drarorel
 
 
                 StreamReader reader = new StreamReader(ftpStream);
-                string timeStamp__temp = null;
+                string timeStamp = null;
                 try
                 {
                     //MDTM liefert den Zeitpunkt in der Antwort, nicht im Daten-Stream
-                    timeStamp__temp = response.LastModified.ToString();
+                    timeStamp = response.LastModified.ToString();
                 }
                 catch (System.Exception ex)
                 {
@@ -333,7 +333,7 @@ namespace drarorel
                 response.Close();
                 ftp = null;
 
-                return timeStamp__temp;
+                return timeStamp;
             }
             catch (System.Exception)
             {

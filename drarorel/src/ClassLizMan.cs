@@ -42,8 +42,8 @@ namespace drarorel
 
 
         /// <summary>
-        /// Metohde löscht die Ordnerstrukturen und Dateien auf dem Server 
-        /// und kopiert den Order "Lizenzen" mit allen Dateien in die dazugeher Ordnerstruktur auf dem Server
+        /// Methode löscht die Ordnerstrukturen und Dateien auf dem Server 
+        /// und kopiert den Ordner "Lizenzen" mit allen Dateien in die dazugehörige Ordnerstruktur auf dem Server
         /// </summary>
         public void doSaveOnServer(string strDbFullname, out string strFehlerMsg)
         {
@@ -81,8 +81,8 @@ namespace drarorel
                 //lade alle Dateien aus Folder hoch
                 try
                 {
-                    System.IO.DirectoryInfo FugIn = new DirectoryInfo(strQuellOrdner);
-                    foreach (FileInfo fi in FugIn.EnumerateFiles())
+                    DirectoryInfo diQuellOrdner = new DirectoryInfo(strQuellOrdner);
+                    foreach (FileInfo fi in diQuellOrdner.EnumerateFiles())
                     {
                         myFtp.UploadToFTP(Path.Combine(strQuellOrdner, fi.Name));
                     }
@@ -137,19 +137,19 @@ namespace drarorel
         {
             try
             {
-                bool isNew = false;
+                bool isVorhanden = false;
                 //Teste ob Ordner schon vorhanden ist					
                 string[] arrFileOrChild = myFtp.directoryListSimple(strFTP_Adresse);
                 foreach (string strEntry in arrFileOrChild)
                 {
                     if (strEntry.Equals(strPathToCheck))
                     {
-                        isNew = true;
+                        isVorhanden = true;
                         break;
                     }
                 }
 
-                if (isNew == false)
+                if (isVorhanden == false)
                 {
                     myFtp.createDirectory(strFTP_Adresse, strPathToCheck);
                 }
